@@ -18,6 +18,12 @@ internal static class Skip
         Diag.Write($"[skip] desligado ({reason})");
     }
 
+    // O controller e o alvo do skip (mesmo ponteiro nativo guardado em Target)?
+    internal static bool IsTarget(SpeechController sc)
+    {
+        return Target != System.IntPtr.Zero && sc != null && sc.Pointer == Target;
+    }
+
     // Tecla de skip: padrao = botao esquerdo do mouse (KeyCode = 323).
     internal static KeyCode Key = KeyCode.Mouse0;
     // true = um clique pula a resposta inteira (todas as falas na fila).
@@ -127,5 +133,21 @@ internal static class SkipBubbleDestroyPatch
 [HarmonyLib.HarmonyPatch(typeof(SpeechBubbleController), nameof(SpeechBubbleController.Update))]
 internal static class BubbleTracePatch
 {
+    private const float IntervalSeconds = 0.5f;
     private static float _next;
+
+    // Update roda todo quadro: escreve no maximo uma linha a cada IntervalSeconds.
+    private static void Postfix(SpeechBubbleController __instance)
+    {
+        try
+        {
+            var now = Time.realtimeSinceStartup;
+            if (now < _next) return;
+            _next = now + IntervalSeconds;
+            var actual = __instance.actualString;
+            Diag.Write($"SpeechBubbleController.Update stringReveal={__instance.stringReveal:F2}/{(actual != null ? actual.Length : 0)} " +
+                       $"oncreenTime={__instance.oncreenTime:F2} fade={__instance.fadeProgress:F2}");
+        }
+        catch (System.Exception e) { Diag.Write("BubbleTracePatch erro: " + e.Message); }
+    }
 }
