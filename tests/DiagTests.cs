@@ -12,7 +12,7 @@ public class DiagTests
 {
     private const string Diagnostics = "[Debug]\nDiagnosticLogs = true\n";
 
-    // Job 4: Setup, rastro do Update no maximo a cada 0.5 s, OnDestroy; SetSpeechActive so quando muda.
+    // Setup, rastro do Update no maximo a cada 0.5 s, OnDestroy; SetSpeechActive so quando muda.
     [Fact]
     public void SpeechAndBubbleAreTraced()
     {
@@ -31,7 +31,7 @@ public class DiagTests
         Assert.Equal(2, plugin.Lines("SpeechController.SetSpeechActive(").Length);
     }
 
-    // Job 5: painel de dialogo, opcoes e o [watch] durante o dialogo.
+    // Painel de dialogo, opcoes e o [watch] durante o dialogo.
     [Fact]
     public void DialogAndOptionsAreTraced()
     {

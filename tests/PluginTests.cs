@@ -5,7 +5,7 @@ namespace FastDialogue.Tests;
 
 public class PluginTests
 {
-    // Job 1: DiagnosticLogs do .cfg decide se os patches de diagnostico entram e escrevem.
+    // DiagnosticLogs do .cfg decide se os patches de diagnostico entram e escrevem.
     [Theory]
     [InlineData("true", "ligado")]
     [InlineData("false", "desligado")]

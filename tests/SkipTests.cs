@@ -10,7 +10,7 @@ public class SkipTests
     private const string First = "Olá, detetive. Tudo bem?";
     private const string Second = "Não vi nada.";
 
-    // Job 2: um clique mostra a fala inteira, que some em MinVisibleSeconds; a proxima digita normal.
+    // Um clique mostra a fala inteira, que some em MinVisibleSeconds; a proxima digita normal.
     [Fact]
     public void ClickSkipsOneSpeech()
     {
@@ -26,7 +26,7 @@ public class SkipTests
         Assert.True(next.Last().T - next.First().T > SpeechBubbleController.OnscreenSeconds);
     }
 
-    // Job 3: com SkipWholeAnswer um clique adianta todas as falas da resposta, ate a fala terminar.
+    // Com SkipWholeAnswer um clique adianta todas as falas da resposta, ate a fala terminar.
     [Fact]
     public void WholeAnswerSkipsEverySpeechUntilItEnds()
     {
